@@ -128,8 +128,8 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 		
 		//Deal with Oil
 		mCurrentFuelValue -= Time.deltaTime;
-		// Fuel bar is fed a constant, so it always shows full regardless of mCurrentFuelValue.
-		mGameUIScript.ShowFuel(9999999, 9999999);
+		// Fuel bar shows the current fuel against the car's max.
+		mGameUIScript.ShowFuel(mCurrentFuelValue, mMaxFuelValue);
 		
 		// The flag keeps one out-of-fuel coroutine alive at a time; that coroutine clears it if
 		// fuel was refilled during the wait.
@@ -353,9 +353,8 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 	
 	#region FuelStrategy
 	public void RefillFuel(){
-		// Refill sets a constant much larger than any drain over a session, so fuel does not run
-		// out after one pickup.
-		mCurrentFuelValue = 9999999;
+		// A fuel can refills the tank to the car's max.
+		mCurrentFuelValue = mMaxFuelValue;
 	}
 	#endregion
 	

@@ -64,6 +64,7 @@ public class TerrainScript : MonoBehaviour
     private MeshFilter mMeshFilter;
     private MeshCollider mCollider;
     private bool mIsCaveTop;
+    private TerrainBaseScript mBase;
 
     private List<Vector3> mTangentFace = new List<Vector3>();
     private List<Vector3> mNormals = new List<Vector3>();
@@ -180,6 +181,9 @@ public class TerrainScript : MonoBehaviour
 
         mMeshFilter.sharedMesh = meshBuilder.CreateMesh();
         mCollider.sharedMesh = meshBuilder2.CreateMesh();
+        // Ground pieces carry their walls on a child; the cave top has none.
+        mBase = mIsCaveTop ? null : GetComponentInChildren<TerrainBaseScript>();
+        if (mBase != null) mBase.Init();
     }
 
     /// <summary>
@@ -242,5 +246,6 @@ public class TerrainScript : MonoBehaviour
         mesh.RecalculateBounds();
 
         colliderMesh.vertices = newVertices;
+        if (mBase != null) mBase.ResetByPathVertices(mPathVertices, mPathDistances);
     }
 }

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BridgePartScript : MonoBehaviour {
+	public void Show() {
+		renderer.enabled = true;
+	}
+
+	public void Hide() {
+		renderer.enabled = false;
+	}
+}

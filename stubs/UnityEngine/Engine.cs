@@ -1,0 +1,275 @@
+// Stand-in for Unity's engine services (UnityEngine): time, input, screen, logging, application,
+// PlayerPrefs, Resources and the assets, renderer, camera, audio and physics components.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float time, timeSinceLevelLoad, realtimeSinceStartup, timeScale = 1, fixedDeltaTime = 0.02f;
+		public static int frameCount;
+		internal static float sDelta, sFixedAccum;
+		internal static bool sInFixed;
+		public static float deltaTime { get { return sInFixed ? fixedDeltaTime : sDelta; } }
+		internal static void Reset()
+		{
+			time = timeSinceLevelLoad = realtimeSinceStartup = sDelta = sFixedAccum = 0;
+			timeScale = 1; fixedDeltaTime = 0.02f; frameCount = 0;
+		}
+	}
+
+	public enum KeyCode { None, Escape }
+
+	public struct Touch
+	{
+		public Vector2 position;
+	}
+
+	public static class Input
+	{
+		internal static Dictionary<string, float> sAxes = new Dictionary<string, float>();
+		internal static HashSet<KeyCode> sKeysDown = new HashSet<KeyCode>(), sKeysPending = new HashSet<KeyCode>();
+		internal static Vector2? sTouch;
+		public static float GetAxis(string axisName) { float v; return sAxes.TryGetValue(axisName, out v) ? v : 0; }
+		public static bool GetKeyDown(KeyCode key) { return sKeysDown.Contains(key); }
+		public static int touchCount { get { return sTouch.HasValue ? 1 : 0; } }
+		public static Touch[] touches { get { return sTouch.HasValue ? new[] { new Touch { position = sTouch.Value } } : new Touch[0]; } }
+	}
+
+	public static class Screen
+	{
+		public static int width = 1280, height = 720;
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message)
+		{
+			Host.log.Add(message + "");
+			Console.WriteLine(message);
+		}
+	}
+
+	public static class Application
+	{
+		public static string loadedLevelName = "";
+		public static void LoadLevel(string name) { Host.sPendingLevel = name; }
+		public static void Quit() { Host.quit = true; }
+		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
+	}
+
+	// Kept in a JSON file, as typed strings ("i:", "f:", "s:").
+	public static class PlayerPrefs
+	{
+		static string sPath;
+		static Dictionary<string, string> sData = new Dictionary<string, string>();
+
+		internal static void Open(string path)
+		{
+			sPath = path;
+			sData = File.Exists(path) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
+		}
+		static string Get(string key, string type)
+		{
+			string v;
+			return sData.TryGetValue(key, out v) && v.StartsWith(type) ? v.Substring(2) : null;
+		}
+		static void Set(string key, string value)
+		{
+			sData[key] = value;
+			Save();
+		}
+		public static int GetInt(string key, int defaultValue = 0) { string v = Get(key, "i:"); return v == null ? defaultValue : int.Parse(v); }
+		public static float GetFloat(string key, float defaultValue = 0) { string v = Get(key, "f:"); return v == null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
+		public static string GetString(string key, string defaultValue = "") { return Get(key, "s:") ?? defaultValue; }
+		public static void SetInt(string key, int value) { Set(key, "i:" + value); }
+		public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+		public static void SetString(string key, string value) { Set(key, "s:" + value); }
+		public static bool HasKey(string key) { return sData.ContainsKey(key); }
+		public static void DeleteKey(string key) { sData.Remove(key); Save(); }
+		public static void DeleteAll() { sData.Clear(); Save(); }
+		public static void Save() { if (sPath != null) File.WriteAllText(sPath, System.Text.Json.JsonSerializer.Serialize(sData)); }
+	}
+
+	public static class Resources
+	{
+		static readonly string[] sTextExtensions = { ".json", ".svg", ".txt", ".xml" };
+
+		public static Object Load(string path)
+		{
+			GameObject prefab;
+			if (Host.sPrefabs.TryGetValue(path, out prefab)) return prefab;
+			string file = Path.Combine(Host.resourcesRoot, path);
+			foreach (string ext in sTextExtensions)
+				if (File.Exists(file + ext)) return new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file + ext) };
+			return File.Exists(file + ".png") ? new Texture2D { name = Path.GetFileName(path) } : null;
+		}
+		public static T Load<T>(string path) where T : Object
+		{
+			Object o = Load(path);
+			if (typeof(T) == typeof(Sprite) && o is Texture2D tex) return (T)(Object)new Sprite { name = tex.name, texture = tex };
+			return o as T;
+		}
+	}
+
+	public class TextAsset : Object { public string text; }
+	public class Texture : Object { public int width = 1, height = 1; public FilterMode filterMode; }
+	public class Texture2D : Texture {}
+	public class Sprite : Object { public Texture2D texture; }
+
+	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum RenderTextureFormat { ARGB32 }
+	public enum RenderTextureReadWrite { Default }
+	public class RenderTexture : Texture
+	{
+		public int antiAliasing = 1;
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+		{
+			this.width = width;
+			this.height = height;
+		}
+	}
+
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+	public class Material : Object
+	{
+		public Shader shader;
+		public Texture mainTexture;
+		public Material(Shader shader) { this.shader = shader; name = shader.name; }
+	}
+
+	public class Mesh : Object
+	{
+		public Vector3[] vertices = new Vector3[0];
+		public Vector3[] normals = new Vector3[0];
+		public Vector2[] uv = new Vector2[0];
+		public Color[] colors = new Color[0];
+		public int[] triangles = new int[0];
+		public void RecalculateBounds() {}
+	}
+
+	public class MeshFilter : Component { public Mesh sharedMesh; public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } } }
+
+	public class Renderer : Component
+	{
+		public bool enabled = true;
+		public Material material = new Material(Shader.Find("Diffuse"));
+	}
+	public class MeshRenderer : Renderer {}
+
+	public static class RenderSettings
+	{
+		public static Color ambientLight = Color.white;
+	}
+
+	public class Camera : Behaviour
+	{
+		public float fieldOfView = 60;
+		public RenderTexture targetTexture;
+		public float aspect { get { return (float)Screen.width / Screen.height; } }
+		public static Camera main
+		{
+			get
+			{
+				foreach (Camera c in Object.FindObjectsOfType<Camera>()) if (c.enabled && c.tag == "MainCamera") return c;
+				return null;
+			}
+		}
+		// A perspective view along the camera's forward (+z unturned).
+		public Vector3 ViewportToWorldPoint(Vector3 p)
+		{
+			float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * p.z;
+			return transform.position + transform.rotation * new Vector3((p.x - 0.5f) * 2 * h * aspect, (p.y - 0.5f) * 2 * h, p.z);
+		}
+		public Vector3 WorldToViewportPoint(Vector3 p)
+		{
+			Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
+			float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * l.z;
+			return new Vector3(l.x / (2 * h * aspect) + 0.5f, l.y / (2 * h) + 0.5f, l.z);
+		}
+	}
+
+	public class AudioClip : Object
+	{
+		public float length;
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+		{
+			return new AudioClip { name = name, length = (float)lengthSamples / frequency };
+		}
+	}
+
+	// Plain data: it plays nothing; isPlaying stays true for the clip's length after Play.
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public bool mute, loop;
+		public float volume = 1, pitch = 1;
+		float mStopAt = -1;
+		public bool isPlaying { get { return loop && mStopAt >= 0 || Time.realtimeSinceStartup < mStopAt; } }
+		public void Play() { mStopAt = Time.realtimeSinceStartup + (clip != null ? clip.length : 0); }
+		public void Stop() { mStopAt = -1; }
+	}
+
+	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+
+	[Flags]
+	public enum RigidbodyConstraints
+	{
+		None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
+		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
+		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+	}
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity, angularVelocity, centerOfMass;
+		public bool isKinematic, useGravity = true;
+		public float mass = 1;
+		public RigidbodyConstraints constraints;
+		internal Vector3 mAccel, mAngularAccel;
+		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
+		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+		{
+			if (mode == ForceMode.Force) mAccel += force / mass;
+			else if (mode == ForceMode.Acceleration) mAccel += force;
+			else velocity += mode == ForceMode.Impulse ? force / mass : force;
+		}
+		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+		{
+			if (mode == ForceMode.Force) mAngularAccel += torque / mass;
+			else if (mode == ForceMode.Acceleration) mAngularAccel += torque;
+			else angularVelocity += mode == ForceMode.Impulse ? torque / mass : torque;
+		}
+	}
+
+	public class Collider : Component
+	{
+		public bool enabled = true, isTrigger;
+		public Rigidbody attachedRigidbody
+		{
+			get
+			{
+				for (Transform t = transform; t != null; t = t.parent) { Rigidbody r = t.GetComponent<Rigidbody>(); if (r != null) return r; }
+				return null;
+			}
+		}
+	}
+	public class BoxCollider : Collider { public Vector3 center, size = Vector3.one; }
+	public class SphereCollider : Collider { public Vector3 center; public float radius = 0.5f; }
+	public class MeshCollider : Collider { public Mesh sharedMesh; }
+
+	public struct JointSpring { public float spring, damper, targetPosition; }
+	public class HingeJoint : Component
+	{
+		public Vector3 anchor, axis;
+		public Rigidbody connectedBody;
+		public bool useSpring;
+		public JointSpring spring;
+	}
+}

@@ -1,0 +1,36 @@
+// Stand-in for Unity's UI (UnityEngine.UI) and events (UnityEngine.Events): plain data components.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+
+	public class UnityEvent
+	{
+		List<UnityAction> mListeners = new List<UnityAction>();
+		public void AddListener(UnityAction call) { mListeners.Add(call); }
+		public void RemoveListener(UnityAction call) { mListeners.Remove(call); }
+		public void Invoke() { foreach (UnityAction a in mListeners.ToArray()) a(); }
+	}
+}
+
+namespace UnityEngine.UI
+{
+	public class Graphic : MonoBehaviour
+	{
+		public Color color = Color.white;
+		public Material material;
+	}
+	public class Text : Graphic { public string text = ""; }
+	public class Image : Graphic
+	{
+		public Sprite sprite;
+		public float fillAmount = 1;
+	}
+	public class RawImage : Graphic { public Texture texture; }
+	public class Button : MonoBehaviour
+	{
+		public class ButtonClickedEvent : Events.UnityEvent {}
+		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+	}
+}
