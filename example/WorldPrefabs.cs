@@ -1,3 +1,4 @@
+// The host's prefab templates for the game world: terrain (with walls), coin, fuel can, bridge part.
 using UnityEngine;
 
 static partial class Example
