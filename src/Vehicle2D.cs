@@ -44,6 +44,7 @@ public class Vehicle2D : MonoBehaviour {
 
 	private List<Collider> mTouching = new List<Collider>();
 	private bool mLocked;
+	private Vector3 mPivot;
 
 	void Start() {
 		rigidbody.centerOfMass = centerOfMass;
@@ -51,12 +52,13 @@ public class Vehicle2D : MonoBehaviour {
 
 	void FixedUpdate() {
 		if (HasCollisionOnGround()) {
-			// On the ground the body turns toward the slope under its wheels (upright without
-			// them), or, past 90 degrees, falls on its roof.
+			// On the ground the body turns about its last contact toward the slope under its wheels
+			// (upright without them), or, past 90 degrees, onto its roof.
 			Vector3 tNormal = GroundNormal();
 			float tTurn = Mathf.Repeat(Mathf.Atan2(-tNormal.x, tNormal.y) * Mathf.Rad2Deg - transform.eulerAngles.z + 180, 360) - 180;
-			tTurn = Mathf.Abs(tTurn) > 90 ? Mathf.Repeat(tTurn, 360) - 180 : tTurn;
-			rigidbody.angularVelocity = new Vector3(0, 0, tTurn * Mathf.Deg2Rad * 8);
+			Quaternion tStep = Quaternion.Euler(0, 0, (Mathf.Abs(tTurn) > 90 ? Mathf.Repeat(tTurn, 360) - 180 : tTurn) / 5);
+			rigidbody.rotation = tStep * rigidbody.rotation;
+			rigidbody.position = mPivot + tStep * (rigidbody.position - mPivot);
 			rigidbody.AddForce(Vector3.down * downforceValue, ForceMode.Acceleration);
 		}
 		foreach (Wheel tWheel in parts.wheels) {
@@ -118,6 +120,7 @@ public class Vehicle2D : MonoBehaviour {
 	}
 
 	void OnCollisionStay(Collision collision) {
+		mPivot = collision.contacts[0].point;
 		foreach (Wheel tWheel in parts.wheels) {
 			if (tWheel.collider == collision.contacts[0].thisCollider) {
 				tWheel.normal = collision.contacts[0].normal;

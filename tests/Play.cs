@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using UnityEngine;
 using OnePF;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Starts the game as the example does, with PlayerPrefs in a folder of the test's own.
 static class Play

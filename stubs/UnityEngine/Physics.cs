@@ -26,6 +26,7 @@ namespace UnityEngine
 		const float Skin = 0.01f;
 		static Dictionary<Pair, Collision> sTouching = new Dictionary<Pair, Collision>();
 		static HashSet<Pair> sInside = new HashSet<Pair>();
+		static Dictionary<Rigidbody, List<(Collider c, Vector3 p, float r)>> sFeet = new Dictionary<Rigidbody, List<(Collider, Vector3, float)>>();
 
 		internal static void Step(float dt)
 		{
@@ -35,11 +36,13 @@ namespace UnityEngine
 			foreach (Collider c in all) if (!c.isTrigger) foreach ((Vector3 a, Vector3 b) s in Tops(c)) tops.Add((c, c.attachedRigidbody, s.a, s.b));
 			Dictionary<Pair, Collision> touching = new Dictionary<Pair, Collision>();
 			HashSet<Pair> inside = new HashSet<Pair>();
+			var feet = new Dictionary<Rigidbody, List<(Collider c, Vector3 p, float r)>>();
 			foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>())
 			{
 				if (rb.isKinematic || rb.GetComponent<HingeJoint>() != null) continue;
 				List<Collider> own = all.FindAll(c => !c.isTrigger && (c is SphereCollider || c is BoxCollider) && c.attachedRigidbody == rb);
-				var feet0 = Feet(own);
+				// Feet start where the last step left them, so that a script's turn is swept too.
+				var feet0 = sFeet.TryGetValue(rb, out var last) ? last : Feet(own);
 				RigidbodyConstraints k = rb.constraints;
 				Vector3 v = rb.velocity + ((rb.useGravity ? gravity : Vector3.zero) + rb.mAccel) * dt;
 				rb.angularVelocity += rb.mAngularAccel * dt;
@@ -53,6 +56,7 @@ namespace UnityEngine
 				t.rotation = Quaternion.Euler(0, 0, rb.angularVelocity.z * dt * Mathf.Rad2Deg) * t.rotation;
 				// A foot that was above a top and is now below it is lifted out, and loses its speed into it.
 				var feet1 = Feet(own);
+				if (feet0.Count != feet1.Count) feet0 = feet1;
 				float lift = 0;
 				for (int i = 0; i < feet1.Count; i++)
 				{
@@ -66,11 +70,13 @@ namespace UnityEngine
 						lift = Mathf.Max(lift, h1 - p1.y + r);
 						Vector3 n = new Vector3(top.a.y - top.b.y, top.b.x - top.a.x, 0).normalized;
 						v -= n * Mathf.Min(0, Vector3.Dot(v, n));
-						touching[(feet1[i].c, top.c)] = new Collision { collider = top.c, rigidbody = top.rb, contacts = new[] { new ContactPoint { thisCollider = feet1[i].c, otherCollider = top.c, point = new Vector3(p1.x, h1, p1.z), normal = n } } };
+						ContactPoint contact = new ContactPoint { thisCollider = feet1[i].c, otherCollider = top.c, point = new Vector3(p1.x, h1, p1.z), normal = n };
+						touching[(feet1[i].c, top.c)] = new Collision { collider = top.c, rigidbody = top.rb, contacts = new[] { contact } };
 						rb.angularVelocity = Vector3.zero;
 					}
 				}
 				t.position += Vector3.up * lift;
+				feet[rb] = feet1.ConvertAll(f => (f.c, f.p + Vector3.up * lift, f.r));
 				rb.velocity = v;
 				foreach (Collider c in own)
 					foreach (Collider g in all)
@@ -84,6 +90,7 @@ namespace UnityEngine
 			foreach (var pair in touching) Send(sTouching.ContainsKey(pair.Key) ? "OnCollisionStay" : "OnCollisionEnter", pair.Value);
 			sTouching = touching;
 			sInside = inside;
+			sFeet = feet;
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius)
