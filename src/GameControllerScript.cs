@@ -463,11 +463,11 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 	#endregion
 	
 	public void saveData(){
-		// Pending air reward is banked before saving. The coin count is then zeroed so a second
-		// save, from restart or exit after game over, adds no coins twice.
+		// Pending air reward is banked before saving. Both are then zeroed so a second save, from
+		// restart or exit after game over, adds no coins twice.
 		mCollectedCoin += mTotalRewardOneAir;
 		DBHandler.instance.AddCoin(mCollectedCoin);
 		DBHandler.instance.SaveRecordForMap(RamData.selectedMapKey, RamData.selectedCarKey, mMaxDistance);
-		mCollectedCoin = 0;
+		mCollectedCoin = mTotalRewardOneAir = 0;
 	}
 }

@@ -141,15 +141,16 @@ public class MenuTests
 	{
 		Play.Boot();
 		Text left = null;
+		string before = null;
 		foreach (string leave in new[] { "click button 0", "click Next", "click Back" })
 		{
 			Text balance = GameObject.Find("Balance").GetComponent<Text>();
-			string before = left == null ? null : left.text;
 			db.AddCoin(10);
 			NotificationCenter.DefaultCenter.PostNotification(null, "OnPurchaseDoneNotifycation");
 			Assert.Equal(db.GetCoinCount().ToString(), balance.text);
-			if (left != null) Assert.Equal(before, left.text);
+			Assert.Equal(before, left?.text);
 			left = balance;
+			before = balance.text;
 			Play.Do(leave);
 		}
 		Assert.Empty(Host.errors);

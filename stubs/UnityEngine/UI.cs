@@ -25,7 +25,8 @@ namespace UnityEngine.UI
 	public class Image : Graphic
 	{
 		public Sprite sprite;
-		public float fillAmount = 1;
+		float mFill = 1;
+		public float fillAmount { get { return mFill; } set { mFill = Mathf.Clamp01(value); } }
 	}
 	public class RawImage : Graphic { public Texture texture; }
 	public class Button : MonoBehaviour
