@@ -143,7 +143,6 @@ namespace UnityEngine
 		{
 			foreach (Component c in mComponents.ToArray()) if (c is MonoBehaviour) Host.Call(c, methodName, value);
 		}
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.DontRequireReceiver); }
 
 		public static GameObject Find(string name)
 		{
@@ -192,7 +191,6 @@ namespace UnityEngine
 			if (!c.done) Host.sCoroutines.Add(c);
 			return c;
 		}
-		public void StopAllCoroutines() { foreach (Coroutine c in Host.sCoroutines) if (c.owner == this) c.done = true; }
 	}
 
 	public class YieldInstruction {}

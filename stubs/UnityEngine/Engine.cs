@@ -60,35 +60,19 @@ namespace UnityEngine
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 	}
 
-	// Kept in a JSON file, as typed strings ("i:", "f:", "s:").
+	// Kept in a JSON file.
 	public static class PlayerPrefs
 	{
 		static string sPath;
-		static Dictionary<string, string> sData = new Dictionary<string, string>();
+		static Dictionary<string, int> sData = new Dictionary<string, int>();
 
 		internal static void Open(string path)
 		{
 			sPath = path;
-			sData = File.Exists(path) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
+			sData = File.Exists(path) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(path)) : new Dictionary<string, int>();
 		}
-		static string Get(string key, string type)
-		{
-			string v;
-			return sData.TryGetValue(key, out v) && v.StartsWith(type) ? v.Substring(2) : null;
-		}
-		static void Set(string key, string value)
-		{
-			sData[key] = value;
-			Save();
-		}
-		public static int GetInt(string key, int defaultValue = 0) { string v = Get(key, "i:"); return v == null ? defaultValue : int.Parse(v); }
-		public static float GetFloat(string key, float defaultValue = 0) { string v = Get(key, "f:"); return v == null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
-		public static string GetString(string key, string defaultValue = "") { return Get(key, "s:") ?? defaultValue; }
-		public static void SetInt(string key, int value) { Set(key, "i:" + value); }
-		public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-		public static void SetString(string key, string value) { Set(key, "s:" + value); }
-		public static bool HasKey(string key) { return sData.ContainsKey(key); }
-		public static void DeleteKey(string key) { sData.Remove(key); Save(); }
+		public static int GetInt(string key, int defaultValue = 0) { int v; return sData.TryGetValue(key, out v) ? v : defaultValue; }
+		public static void SetInt(string key, int value) { sData[key] = value; Save(); }
 		public static void DeleteAll() { sData.Clear(); Save(); }
 		public static void Save() { if (sPath != null) File.WriteAllText(sPath, System.Text.Json.JsonSerializer.Serialize(sData)); }
 	}
@@ -153,7 +137,7 @@ namespace UnityEngine
 		public void RecalculateBounds() {}
 	}
 
-	public class MeshFilter : Component { public Mesh sharedMesh; public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } } }
+	public class MeshFilter : Component { public Mesh sharedMesh; }
 
 	public class Renderer : Component
 	{
@@ -212,7 +196,6 @@ namespace UnityEngine
 		float mStopAt = -1;
 		public bool isPlaying { get { return loop && mStopAt >= 0 || Time.realtimeSinceStartup < mStopAt; } }
 		public void Play() { mStopAt = Time.realtimeSinceStartup + (clip != null ? clip.length : 0); }
-		public void Stop() { mStopAt = -1; }
 	}
 
 	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
