@@ -16,7 +16,7 @@ static partial class Example
 	{
 		GameObject root = new GameObject("Coin", typeof(AudioSource), typeof(MeshRenderer), typeof(SphereCollider));
 		root.tag = "coin";
-		root.GetComponent<AudioSource>().clip = AudioClip.Create("coin", 4410, 1, 44100, false);
+		root.GetComponent<AudioSource>().clip = Clip("coin");
 		SphereCollider sphere = root.GetComponent<SphereCollider>();
 		sphere.isTrigger = true;
 		sphere.radius = 0.4f;
@@ -29,7 +29,7 @@ static partial class Example
 	{
 		GameObject root = new GameObject("Oil", typeof(AudioSource), typeof(MeshRenderer), typeof(BoxCollider));
 		root.tag = "oil";
-		root.GetComponent<AudioSource>().clip = AudioClip.Create("oil", 4410, 1, 44100, false);
+		root.GetComponent<AudioSource>().clip = Clip("oil");
 		root.GetComponent<BoxCollider>().isTrigger = true;
 		OilScript oil = root.AddComponent<OilScript>();
 		oil.rotationSpeedY = 90;
