@@ -73,6 +73,7 @@ public class AdManager : MonoBehaviour {
         // After closing, the ad is destroyed and a new one requested, since an interstitial shows
         // only once.
         this.mInterstitial.AdClosed += HandleAdClosed;
+        this.mInterstitial.AdFailedToLoad += HandleAdFailedToLoad;
 	}
     public void ShowAD()
     {
@@ -95,6 +96,7 @@ public class AdManager : MonoBehaviour {
         {
             // No ad ready, so nothing shows this time, and a new one is requested for a later
             // call.
+            this.mInterstitial.Destroy();
             this.RequestInterstitial();
         }
     }

@@ -97,8 +97,8 @@ public class GameWorldGenerator : MonoBehaviour {
 				if( (startPos.x <= viewMinX && endPos.x >= viewMinX) || (startPos.x >= viewMinX && startPos.x <= viewMaxX) ){
 					TerrainScript terrainScript = CreateTerrain ( i, false );
 					i = i + terrainScript.verticesCount;
+					mVerticesMaxIndex = i;
 					if( terrainScript.end.x >= viewMaxX ){
-						mVerticesMaxIndex = i;
 						break;
 					}
 				}else{
@@ -112,8 +112,8 @@ public class GameWorldGenerator : MonoBehaviour {
 				if( (startPos.x <= viewMinX && endPos.x >= viewMinX) || (startPos.x >= viewMinX && startPos.x <= viewMaxX) ){
 					TerrainScript terrainScript = CreateTerrain ( i, true );
 					i = i + terrainScript.verticesCount;
+					mCaveTopVerticesMaxIndex = i;
 					if( terrainScript.end.x >= viewMaxX ){
-						mCaveTopVerticesMaxIndex = i;
 						break;
 					}
 				}else{
@@ -160,8 +160,8 @@ public class GameWorldGenerator : MonoBehaviour {
 				if( position.x <= viewMaxX ){
 					TerrainScript terrainScript = CreateTerrain ( i, false ); 
 					i = i + terrainScript.verticesCount;
+					mVerticesMaxIndex = i;
 					if( terrainScript.end.x >= viewMaxX ){
-						mVerticesMaxIndex = i;
 						break;
 					}
 				}else{
@@ -174,8 +174,8 @@ public class GameWorldGenerator : MonoBehaviour {
 				if( position.x <= viewMaxX ){
 					TerrainScript terrainScript = CreateTerrain ( i, true ); 
 					i = i + terrainScript.verticesCount;
+					mCaveTopVerticesMaxIndex = i;
 					if( terrainScript.end.x >= viewMaxX ){
-						mCaveTopVerticesMaxIndex = i;
 						break;
 					}
 				}else{
@@ -188,8 +188,8 @@ public class GameWorldGenerator : MonoBehaviour {
 				Vector2 endPos = mParser.bridgeList[i+1];
 				if( endPos.x >= viewMinX && startPos.x <= viewMaxX ){
 					CreateBridge( startPos, endPos );
+					mBridgeIndex = i;
 					if( endPos.x >= viewMaxX ){
-						mBridgeIndex = i;
 						break;
 					}
 				}
@@ -220,6 +220,17 @@ public class GameWorldGenerator : MonoBehaviour {
 		// cleanTerrain
 		for ( int i = 0; i < mTerrainList.Count; i++ ) {
 			GameObject obj = mTerrainList[i];
+			if( obj.activeInHierarchy ){
+				TerrainScript terrainScript = obj.GetComponent<TerrainScript>();
+				if( viewMinX - terrainScript.end.x >= 35 ){
+					obj.SetActive(false);
+				}
+			}
+		}
+		
+		// cleanCaveTop
+		for ( int i = 0; i < mCaveTopList.Count; i++ ) {
+			GameObject obj = mCaveTopList[i];
 			if( obj.activeInHierarchy ){
 				TerrainScript terrainScript = obj.GetComponent<TerrainScript>();
 				if( viewMinX - terrainScript.end.x >= 35 ){

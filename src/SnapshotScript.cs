@@ -39,6 +39,10 @@ public class SnapshotScript : MonoBehaviour {
 		    GetComponent<Camera>().enabled = false;
 	}
 
+	void OnDestroy(){
+		Destroy(mRenderTexture);
+	}
+
 	void Update(){
         if (GetComponent<Camera>() != null)
 		    if (mStop) GetComponent<Camera>().enabled = false;

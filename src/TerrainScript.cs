@@ -241,11 +241,12 @@ public class TerrainScript : MonoBehaviour
         mesh.normals = normals;
         mesh.colors = colors;
 
-        // Only the visual mesh gets new bounds; the collider is updated by reassigning its
-        // vertices.
+        // Only the visual mesh gets new bounds; the collider is re-cooked by reassigning its mesh.
         mesh.RecalculateBounds();
 
         colliderMesh.vertices = newVertices;
+        mCollider.sharedMesh = null;
+        mCollider.sharedMesh = colliderMesh;
         if (mBase != null) mBase.ResetByPathVertices(mPathVertices, mPathDistances);
     }
 }

@@ -250,6 +250,9 @@ public class TerrainScript1 : MonoBehaviour
 		// Assigning the vertices again is what sends the moved shape to the collider mesh; editing
 		// the array alone changes nothing.
 		tColliderMesh.vertices = tColllderVertices;
+		// Reassigning the mesh re-cooks the collider.
+		this.mCollider.sharedMesh = null;
+		this.mCollider.sharedMesh = tColliderMesh;
 	}
 	
     

@@ -34,6 +34,8 @@ namespace GoogleMobileAds.Api
 	{
 		bool mLoaded;
 		public event EventHandler<EventArgs> AdClosed;
+		// Never raised: this stand-in always loads.
+		public event EventHandler<AdFailedToLoadEventArgs> AdFailedToLoad;
 		public InterstitialAd(string adUnitId) {}
 		public void LoadAd(AdRequest request) { mLoaded = true; }
 		public bool IsLoaded() { return mLoaded; }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using SimpleJSON;
@@ -56,27 +57,38 @@ public class WorldTests
 		Assert.True(parser.bridgeList.Count == 2 && parser.deathList.Count == 4 && parser.oilList.Count > 0 && parser.coinValueList.Min() > 0);
 	}
 
-	[Fact]
-	public void TheMovingViewBuildsTheMapsWorldAndFreesWhatItLeaves()
+	// Moves the view over the world in steps of 5, checking that what it leaves is freed and that
+	// nothing stands twice; returns all that was built.
+	static HashSet<object> Sweep(float to)
 	{
-		Start(2);
 		HashSet<object> built = new HashSet<object>();
-		for (float x = 0; x < parser.pathVertices.Last().x; x += 5)
+		for (float x = 0; x < to; x += 5)
 		{
 			MoveTo(x);
 			GameWorldGenerator w = World;
+			List<object> now = new List<object>();
 			foreach (TerrainScript t in w.GetComponentsInChildren<TerrainScript>())
 			{
-				built.Add(t.start);
-				Assert.True(w.viewMinX - t.end.x < 35 || t.start == parser.caveTopVertices[0]);
+				now.Add(t.start);
+				Assert.True(w.viewMinX - t.end.x < 35);
 			}
 			foreach (Transform t in w.GetComponentsInChildren<Transform>().Where(t => t.parent == w.transform && !t.GetComponent<TerrainScript>()))
 			{
 				CoinScript coin = t.GetComponent<CoinScript>();
-				built.Add(((Vector2)t.position, coin ? coin.value : t.GetComponent<OilScript>() ? -1 : 0));
+				now.Add(((Vector2)t.position, coin ? coin.value : t.GetComponent<OilScript>() ? -1 : 0));
 				Assert.True(w.viewMinX - t.position.x < 35);
 			}
+			Assert.Equal(now.Distinct(), now);
+			built.UnionWith(now);
 		}
+		return built;
+	}
+
+	[Fact]
+	public void TheMovingViewBuildsTheMapsWorldAndFreesWhatItLeaves()
+	{
+		Start(2);
+		HashSet<object> built = Sweep(parser.pathVertices.Last().x);
 		List<object> wanted = new List<object> { parser.caveTopVertices[0] };
 		for (int i = 0; i < parser.pathVertices.Count; i += 80) wanted.Add(parser.pathVertices[i]);
 		for (int i = 0; i < parser.coinList.Count; i++) wanted.Add((parser.coinList[i], parser.coinValueList[i]));
@@ -139,18 +151,41 @@ public class WorldTests
 		Assert.True(mostAir > 1 && mostAir * spin * Mathf.Rad2Deg > 360);
 	}
 
+	// Parses an SVG of the test's own as the countryside map.
+	static void ParseMap(string svg)
+	{
+		string root = Host.resourcesRoot, dir = Path.Combine(Path.GetTempPath(), "game-tests", "res");
+		Directory.CreateDirectory(Path.Combine(dir, "maps/countryside"));
+		File.WriteAllText(Path.Combine(dir, "maps/countryside/map.svg"), svg);
+		Host.resourcesRoot = dir;
+		try { parser.Parse("countryside").MoveNext(); }
+		finally { Host.resourcesRoot = root; }
+	}
+
+	// 40 segments of the given length, starting after (x, y).
+	static string FortySegments(float x, float y, float length)
+	{
+		return string.Join(" ", Enumerable.Range(1, 40).Select(i => (x + i * length).ToString(CultureInfo.InvariantCulture) + "," + y));
+	}
+
+	[Fact]
+	public void PiecesAndBridgesThatEndInsideTheViewAreBuiltOnce()
+	{
+		Play.Boot();
+		Play.Do("click button 0");
+		ParseMap("<svg><path d='M0,0 L" + FortySegments(0, 0, 1) + " " + FortySegments(40, 0, 0.02f) + "'/><path id='cavetop' d='M2,-9 L" + FortySegments(2, -9, 0.02f) +
+			"'/><path id='cavetop' d='M50,-9 L" + FortySegments(50, -9, 0.02f) + "'/><line class='bridge' x1='45' y1='0' x2='46' y2='0'/></svg>");
+		Play.Do("click Next", "click Play", "wait 0.04");
+		Assert.Superset(new HashSet<object> { V(0, 0), V(40, 0), V(2, 9), V(50, 9), (V(46.5f, 0), 0) }, Sweep(60));
+	}
+
 	[Fact]
 	public void ParserFlipsYAndKeepsPairsDistancesDegreesAndSortedCoins()
 	{
 		Play.Boot();
-		string root = Host.resourcesRoot, dir = Path.Combine(Path.GetTempPath(), "game-tests", "res");
-		Directory.CreateDirectory(Path.Combine(dir, "maps/countryside"));
-		File.WriteAllText(Path.Combine(dir, "maps/countryside/map.svg"), "<svg><path d='M0,-1 L3,-5 6,-5'/><path id='cavetop' d='M0,-9 L6,-9'/>" +
+		ParseMap("<svg><path d='M0,-1 L3,-5 6,-5'/><path id='cavetop' d='M0,-9 L6,-9'/>" +
 			"<line class='death' x1='9' y1='5' x2='12' y2='5'/><line class='bridge' x1='3' y1='-5' x2='6' y2='-5'/><line class='death' x1='1' y1='8' x2='2' y2='8'/>" +
 			"<circle cx='5' cy='-2' data-value='25'/><circle class='oil' cx='4' cy='-2'/><circle cx='1' cy='-2' data-value='5'/><circle class='oil' cx='2' cy='-2'/></svg>");
-		Host.resourcesRoot = dir;
-		try { parser.Parse("countryside").MoveNext(); }
-		finally { Host.resourcesRoot = root; }
 		Assert.Equal(new[] { V(0, 1), V(3, 5), V(3, 5), V(6, 5) }, parser.pathVertices);
 		Assert.Equal(new float[] { 0, 5, 5, 8 }, parser.pathVerticesDistances);
 		Assert.Equal(new[] { 53, 53, 0, 0 }, parser.pathAngles.Select(Mathf.RoundToInt));
@@ -181,6 +216,7 @@ public class WorldTests
 				Assert.InRange((m[i].y - on.y) * sign, -200.001f, 0.001f);
 			}
 			for (int i = 0; i < c.Length; i++) Assert.Equal(t.pathVertices[i / 4 * 2 + i % 4 / 2], (Vector2)c[i]);
+			Assert.Contains(t.GetComponent<MeshCollider>(), Physics.OverlapSphere(t.pathVertices[43], 0.1f));
 		}
 	}
 

@@ -245,7 +245,18 @@ namespace UnityEngine
 	}
 	public class BoxCollider : Collider { public Vector3 center, size = Vector3.one; }
 	public class SphereCollider : Collider { public Vector3 center; public float radius = 0.5f; }
-	public class MeshCollider : Collider { public Mesh sharedMesh; }
+	// Like Unity's, the collider cooks the mesh when it is assigned: later changes to the mesh reach
+	// physics only through a new assignment.
+	public class MeshCollider : Collider
+	{
+		Mesh mSharedMesh;
+		internal Vector3[] mCooked = new Vector3[0];
+		public Mesh sharedMesh
+		{
+			get { return mSharedMesh; }
+			set { mSharedMesh = value; mCooked = value == null ? new Vector3[0] : (Vector3[])value.vertices.Clone(); }
+		}
+	}
 
 	public struct JointSpring { public float spring, damper, targetPosition; }
 	public class HingeJoint : Component

@@ -151,7 +151,7 @@ namespace UnityEngine
 		static IEnumerable<(Vector3 a, Vector3 b)> Tops(Collider c)
 		{
 			List<Vector3> ends = new List<Vector3>();
-			Vector3[] v = c is MeshCollider m && m.sharedMesh != null ? m.sharedMesh.vertices : new Vector3[0];
+			Vector3[] v = c is MeshCollider m ? m.mCooked : new Vector3[0];
 			for (int i = 0; i + 3 < v.Length; i += 4) { ends.Add(c.transform.TransformPoint(v[i])); ends.Add(c.transform.TransformPoint(v[i + 2])); }
 			if (c is BoxCollider b)
 			{
