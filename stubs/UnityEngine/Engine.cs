@@ -103,7 +103,7 @@ namespace UnityEngine
 	public class Texture2D : Texture {}
 	public class Sprite : Object { public Texture2D texture; }
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Trilinear }
 	public enum RenderTextureFormat { ARGB32 }
 	public enum RenderTextureReadWrite { Default }
 	public class RenderTexture : Texture
@@ -198,37 +198,20 @@ namespace UnityEngine
 		public void Play() { mStopAt = Time.realtimeSinceStartup + (clip != null ? clip.length : 0); }
 	}
 
-	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+	public enum ForceMode { Acceleration }
 
 	[Flags]
-	public enum RigidbodyConstraints
-	{
-		None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-	}
+	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionZ = 8 }
 
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity, angularVelocity, centerOfMass;
 		public bool isKinematic, useGravity = true;
-		public float mass = 1;
 		public RigidbodyConstraints constraints;
-		internal Vector3 mAccel, mAngularAccel;
+		internal Vector3 mAccel;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-		{
-			if (mode == ForceMode.Force) mAccel += force / mass;
-			else if (mode == ForceMode.Acceleration) mAccel += force;
-			else velocity += mode == ForceMode.Impulse ? force / mass : force;
-		}
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-		{
-			if (mode == ForceMode.Force) mAngularAccel += torque / mass;
-			else if (mode == ForceMode.Acceleration) mAngularAccel += torque;
-			else angularVelocity += mode == ForceMode.Impulse ? torque / mass : torque;
-		}
+		public void AddForce(Vector3 force, ForceMode mode) { mAccel += force; }
 	}
 
 	public class Collider : Component
@@ -258,7 +241,7 @@ namespace UnityEngine
 		}
 	}
 
-	public struct JointSpring { public float spring, damper, targetPosition; }
+	public struct JointSpring { public float spring; }
 	public class HingeJoint : Component
 	{
 		public Vector3 anchor, axis;

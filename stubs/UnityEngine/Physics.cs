@@ -45,12 +45,9 @@ namespace UnityEngine
 				var feet0 = sFeet.TryGetValue(rb, out var last) ? last : Feet(own);
 				RigidbodyConstraints k = rb.constraints;
 				Vector3 v = rb.velocity + ((rb.useGravity ? gravity : Vector3.zero) + rb.mAccel) * dt;
-				rb.angularVelocity += rb.mAngularAccel * dt;
-				rb.mAccel = rb.mAngularAccel = Vector3.zero;
+				rb.mAccel = Vector3.zero;
 				if ((k & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
-				if ((k & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
 				if ((k & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
-				if ((k & RigidbodyConstraints.FreezeRotationZ) != 0) rb.angularVelocity = Vector3.zero;
 				Transform t = rb.transform;
 				t.position += v * dt;
 				t.rotation = Quaternion.Euler(0, 0, rb.angularVelocity.z * dt * Mathf.Rad2Deg) * t.rotation;

@@ -9,7 +9,6 @@ namespace UnityEngine.Events
 	{
 		List<UnityAction> mListeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { mListeners.Add(call); }
-		public void RemoveListener(UnityAction call) { mListeners.Remove(call); }
 		public void Invoke() { foreach (UnityAction a in mListeners.ToArray()) a(); }
 	}
 }
