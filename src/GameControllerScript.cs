@@ -28,7 +28,7 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 	private int mTotalRewardOneAir;
 	
 	private float mLastSkidTime;
-	private float mSkidRemaidTime;
+	private float mSkidRemainTime;
 	private float mDeathIndex;
 	
 	private bool mCarFirstLanded;
@@ -53,9 +53,9 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 		
 		Time.timeScale = 1;
 		
-		GameObject Car = CarsConfigLoader.instance.LoadCar(RamData.CARS[RamData.selectedCarIndex]);
+		GameObject car = CarsConfigLoader.instance.LoadCar(RamData.CARS[RamData.selectedCarIndex]);
 		
-		mCarAndDriverScript = Car.GetComponent<CarAndDriverScript>();
+		mCarAndDriverScript = car.GetComponent<CarAndDriverScript>();
 		vehicleGameObject = mCarAndDriverScript.vehicleGameObject;
 		mVehicleScript = vehicleGameObject.GetComponent<Vehicle2D>();
 		mVehicleScript.vehicleListener = this;
@@ -187,7 +187,7 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 			mTotalTimeOneAir += Time.deltaTime;
 			// Air reward is read before and after, so mAirCount rises once per jump, on the first
 			// payout only.
-			CaculateAirBonus();
+			CalculateAirBonus();
 			if(lastRewardOneAir == 0 && mTotalRewardOneAir > 0){
 				mAirCount ++;
 			}
@@ -263,14 +263,14 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 		}
 		
 		bool isEngineWorking = (torque != 0);
-		bool isBiking = false;
+		bool isBraking = false;
 		
 		// Input against current motion faster than 1 unit/s brakes instead of driving, e.g.
 		// velocity -3 with torque +1 gives -3.
 		if(vehicleGameObject.rigidbody.velocity.x * torque < -1) {
 			mVehicleScript.StepOnBrake();
 			isEngineWorking = false;
-			isBiking = true;
+			isBraking = true;
 		}
 		else {
 			mVehicleScript.ReleaseWheels();
@@ -291,9 +291,9 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 			mCarAndDriverScript.engineSoundSource.volume = Mathf.Max(volume - 3.0f * Time.fixedDeltaTime, 0.5f);
 		}
 		
-		bool hasCollisisonOnGround = mVehicleScript.HasCollisionOnGround();
+		bool hasCollisionOnGround = mVehicleScript.HasCollisionOnGround();
 		
-		if(!hasCollisisonOnGround)
+		if(!hasCollisionOnGround)
 		{
 			if(torque != 0)
 			{
@@ -306,7 +306,7 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 				
 				float angularVelocity = vehicleGameObject.rigidbody.angularVelocity.z;
 				float rotationValue = mVehicleScript.rotationValue;
-				if((angularVelocity * torque) < (1 * rotationValue))
+				if((angularVelocity * torque) < rotationValue)
 				{
 					angularVelocity += torque * Time.fixedDeltaTime * 30 * rotationValue;
 					vehicleGameObject.rigidbody.angularVelocity = new Vector3(0, 0, angularVelocity);
@@ -315,7 +315,7 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 		}
 		else
 		{
-			if(isBiking)
+			if(isBraking)
 			{
 				// Skid sound is limited to one start per second and never restarts while still
 				// playing.
@@ -359,7 +359,7 @@ public class GameControllerScript : MonoBehaviour, IVehicleListener, IHeadBreakL
 	#endregion
 	
 	#region Score
-	private void CaculateAirBonus(){
+	private void CalculateAirBonus(){
 		// Air reward starts after 0.5 s aloft and then steps every 0.15 s: +25 up to 100, +100 up
 		// to 500, then +500.
 		if(mTotalTimeOneAir >= 0.5f && (mTotalTimeOneAir - mLastBonusTimeOneAir) >= 0.15)

@@ -234,11 +234,11 @@ public class SelectMapScript : MonoBehaviour {
 			// order.
 			Transform mapTransform = scrollContent.transform.GetChild(RamData.selectedMapIndex);
 			mapTransform.Find ("Gray").gameObject.SetActive (false);
-			Text price_txt = mapTransform.Find ("Best").GetComponent<Text> ();
+			Text best_txt = mapTransform.Find ("Best").GetComponent<Text> ();
 			
 			// A newly unlocked map has no best distance yet, so the label is set to zero without a
 			// lookup.
-			price_txt.text = "Best: 0m";
+			best_txt.text = "Best: 0m";
 		}
 	}
 }

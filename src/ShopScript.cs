@@ -18,7 +18,7 @@ public class ShopScript : MonoBehaviour {
 		mIabScript = GameObject.Find("OpenIABEventManager").GetComponent<IabScript>();
 
 		returnBtn.onClick.AddListener(()=>{
-			OnResturn();
+			OnReturn();
 		});
 		Button[] btns = packsPanel.GetComponentsInChildren<Button>();
 		for(int i = 0; i< btns.Length;i++){
@@ -26,7 +26,7 @@ public class ShopScript : MonoBehaviour {
 			// pack is declared inside the loop so each lambda captures its own button rather than
 			// the shared loop variable.
 			pack.onClick.AddListener(()=>{
-				OnPurshase(pack);
+				OnPurchase(pack);
 			});
 		}
 
@@ -42,12 +42,12 @@ public class ShopScript : MonoBehaviour {
 		
 	}
 
-	void OnResturn(){
+	void OnReturn(){
 		UIAudioManager.instance.PlayButtonSound();
 		Destroy(this.gameObject);
 	}
 
-	void OnPurshase(Button sender){
+	void OnPurchase(Button sender){
 		UIAudioManager.instance.PlayButtonSound();
 		// The pack index is the button's position in packsPanel's child order, so reordering
 		// children changes which product is bought.

@@ -49,11 +49,11 @@ public class SvgParser {
 		// Pairs (start, end), sorted by start x.
 		foreach (XmlElement e in Sorted(doc, "line", "x1")) {
 			List<Vector2> list = e.GetAttribute("class") == "bridge" ? bridgeList : deathList;
-			list.Add(new Vector2(F(e, "x1"), -F(e, "y1")));
-			list.Add(new Vector2(F(e, "x2"), -F(e, "y2")));
+			list.Add(new Vector2(ToFloat(e, "x1"), -ToFloat(e, "y1")));
+			list.Add(new Vector2(ToFloat(e, "x2"), -ToFloat(e, "y2")));
 		}
 		foreach (XmlElement e in Sorted(doc, "circle", "cx")) {
-			Vector2 position = new Vector2(F(e, "cx"), -F(e, "cy"));
+			Vector2 position = new Vector2(ToFloat(e, "cx"), -ToFloat(e, "cy"));
 			if (e.GetAttribute("class") == "oil") {
 				oilList.Add(position);
 			} else {
@@ -67,11 +67,11 @@ public class SvgParser {
 	// Two entries per segment (start, end), each with its distance along the path and the
 	// segment's slope in degrees.
 	private void AddPath(string d, List<Vector2> vertices, List<float> distances, List<float> angles) {
-		string[] n = d.Split(new char[] { ' ', ',', 'M', 'L' }, StringSplitOptions.RemoveEmptyEntries);
+		string[] numbers = d.Split(new char[] { ' ', ',', 'M', 'L' }, StringSplitOptions.RemoveEmptyEntries);
 		float distance = 0;
-		for (int i = 2; i + 1 < n.Length; i += 2) {
-			Vector2 a = new Vector2(F(n[i - 2]), -F(n[i - 1]));
-			Vector2 b = new Vector2(F(n[i]), -F(n[i + 1]));
+		for (int i = 2; i + 1 < numbers.Length; i += 2) {
+			Vector2 a = new Vector2(ToFloat(numbers[i - 2]), -ToFloat(numbers[i - 1]));
+			Vector2 b = new Vector2(ToFloat(numbers[i]), -ToFloat(numbers[i + 1]));
 			float angle = Mathf.Atan2(b.y - a.y, b.x - a.x) * Mathf.Rad2Deg;
 			vertices.Add(a); distances.Add(distance); angles.Add(angle);
 			distance += Vector2.Distance(a, b);
@@ -80,14 +80,14 @@ public class SvgParser {
 	}
 
 	private IEnumerable<XmlElement> Sorted(XmlDocument doc, string tag, string x) {
-		return doc.GetElementsByTagName(tag).Cast<XmlElement>().OrderBy(e => F(e, x));
+		return doc.GetElementsByTagName(tag).Cast<XmlElement>().OrderBy(e => ToFloat(e, x));
 	}
 
-	private float F(XmlElement e, string name) {
-		return F(e.GetAttribute(name));
+	private float ToFloat(XmlElement e, string name) {
+		return ToFloat(e.GetAttribute(name));
 	}
 
-	private float F(string s) {
+	private float ToFloat(string s) {
 		return float.Parse(s, CultureInfo.InvariantCulture);
 	}
 }

@@ -121,7 +121,7 @@ public class TerrainScript : MonoBehaviour
         mColors.Add(new Color(1.0f, 1.0f, 1.0f, 0.0f));
         
         MeshBuilder meshBuilder = new MeshBuilder();
-        MeshBuilder meshBuilder2 = new MeshBuilder();
+        MeshBuilder colliderMeshBuilder = new MeshBuilder();
         for (int i = 0; i < PATHSEGMENTS; i++)
         {
             float x = 0.2f;
@@ -157,30 +157,30 @@ public class TerrainScript : MonoBehaviour
                     meshBuilder.AddTriangle(vi, vi + 2, vi + 3);
                 }
             }
-            meshBuilder2.Vertices.Add(new Vector3(i * x, 0.0f, -WIDTH / 2.0f));
-            meshBuilder2.Vertices.Add(new Vector3(i * x, 0.0f, WIDTH / 2.0f));
-            meshBuilder2.Vertices.Add(new Vector3((i + 1) * x, 0.0f, WIDTH / 2.0f));
-            meshBuilder2.Vertices.Add(new Vector3((i + 1) * x, 0.0f, -WIDTH / 2.0f));
+            colliderMeshBuilder.Vertices.Add(new Vector3(i * x, 0.0f, -WIDTH / 2.0f));
+            colliderMeshBuilder.Vertices.Add(new Vector3(i * x, 0.0f, WIDTH / 2.0f));
+            colliderMeshBuilder.Vertices.Add(new Vector3((i + 1) * x, 0.0f, WIDTH / 2.0f));
+            colliderMeshBuilder.Vertices.Add(new Vector3((i + 1) * x, 0.0f, -WIDTH / 2.0f));
 
             // collider
-            int vi2 = meshBuilder2.Vertices.Count - 4;
+            int colliderVi = colliderMeshBuilder.Vertices.Count - 4;
 			
 				if (mIsCaveTop)
 				{
-					meshBuilder2.AddTriangle(vi2, vi2+2, vi2+1);
-					meshBuilder2.AddTriangle(vi2, vi2+3, vi2+2);
+					colliderMeshBuilder.AddTriangle(colliderVi, colliderVi+2, colliderVi+1);
+					colliderMeshBuilder.AddTriangle(colliderVi, colliderVi+3, colliderVi+2);
 				}
 				else
 				{
-					meshBuilder2.AddTriangle(vi2, vi2+1, vi2+2);
-					meshBuilder2.AddTriangle(vi2, vi2+2, vi2+3);				
+					colliderMeshBuilder.AddTriangle(colliderVi, colliderVi+1, colliderVi+2);
+					colliderMeshBuilder.AddTriangle(colliderVi, colliderVi+2, colliderVi+3);				
 				}
 
 
         }
 
         mMeshFilter.sharedMesh = meshBuilder.CreateMesh();
-        mCollider.sharedMesh = meshBuilder2.CreateMesh();
+        mCollider.sharedMesh = colliderMeshBuilder.CreateMesh();
         // Ground pieces carry their walls on a child; the cave top has none.
         mBase = mIsCaveTop ? null : GetComponentInChildren<TerrainBaseScript>();
         if (mBase != null) mBase.Init();
@@ -200,10 +200,10 @@ public class TerrainScript : MonoBehaviour
         Vector3[] normals = mesh.normals;
         Color[] colors = mesh.colors;
 
-        Vector3[] newVertices = colliderMesh.vertices;
+        Vector3[] colliderVertices = colliderMesh.vertices;
 
         int index = 0;
-        int index2 = 0;
+        int colliderIndex = 0;
 
         for (int i = 0; i < PATHSEGMENTS; i++)
         {
@@ -229,12 +229,12 @@ public class TerrainScript : MonoBehaviour
                 index += 4;
             }
 
-            newVertices[index2] = new Vector3(mPathVertices[i * 2].x, mPathVertices[i * 2].y, -WIDTH / 2.0f);
-            newVertices[index2 + 1] = new Vector3(mPathVertices[i * 2].x, mPathVertices[i * 2].y, WIDTH / 2.0f);
-            newVertices[index2 + 2] = new Vector3(mPathVertices[i * 2 + 1].x, mPathVertices[i * 2 + 1].y, WIDTH / 2.0f);
-            newVertices[index2 + 3] = new Vector3(mPathVertices[i * 2 + 1].x, mPathVertices[i * 2 + 1].y, -WIDTH / 2.0f);
+            colliderVertices[colliderIndex] = new Vector3(mPathVertices[i * 2].x, mPathVertices[i * 2].y, -WIDTH / 2.0f);
+            colliderVertices[colliderIndex + 1] = new Vector3(mPathVertices[i * 2].x, mPathVertices[i * 2].y, WIDTH / 2.0f);
+            colliderVertices[colliderIndex + 2] = new Vector3(mPathVertices[i * 2 + 1].x, mPathVertices[i * 2 + 1].y, WIDTH / 2.0f);
+            colliderVertices[colliderIndex + 3] = new Vector3(mPathVertices[i * 2 + 1].x, mPathVertices[i * 2 + 1].y, -WIDTH / 2.0f);
 
-            index2 += 4;
+            colliderIndex += 4;
         }
 
         mesh.vertices = vertices;
@@ -244,7 +244,7 @@ public class TerrainScript : MonoBehaviour
         // Only the visual mesh gets new bounds; the collider is re-cooked by reassigning its mesh.
         mesh.RecalculateBounds();
 
-        colliderMesh.vertices = newVertices;
+        colliderMesh.vertices = colliderVertices;
         mCollider.sharedMesh = null;
         mCollider.sharedMesh = colliderMesh;
         if (mBase != null) mBase.ResetByPathVertices(mPathVertices, mPathDistances);
