@@ -10,7 +10,7 @@ public class AdManager : MonoBehaviour {
 	
 	public static AdManager instance = null;
 	private InterstitialAd mInterstitial;
-	private BannerView mbannerView;
+	private BannerView mBannerView;
 	private int mLastInterstitialTime = -1000;
 	// Use this for initialization
 	
@@ -43,11 +43,11 @@ public class AdManager : MonoBehaviour {
         string adUnitId = "YOUR_BANNER_AD_UNIT_ID";
 
 		// Create a 300x250 banner at the bottom of the screen.
-        mbannerView = new BannerView(adUnitId, AdSize.MediumRectangle, AdPosition.BottomLeft);
+        mBannerView = new BannerView(adUnitId, AdSize.MediumRectangle, AdPosition.BottomLeft);
 		AdRequest tRequest = new AdRequest.Builder().AddTestDevice("YOUR_TEST_DEVICE_ID").Build();
-		mbannerView.LoadAd(tRequest);
+		mBannerView.LoadAd(tRequest);
         // Loaded hidden; ShowBanner reveals it on demand.
-        mbannerView.Hide();
+        mBannerView.Hide();
     }
 
     public void ShowBanner()
@@ -56,12 +56,12 @@ public class AdManager : MonoBehaviour {
         {
             return;
         }
-        this.mbannerView.Show();
+        this.mBannerView.Show();
     }
 
     public void HideBanner()
     {
-        this.mbannerView.Hide();
+        this.mBannerView.Hide();
     }
 
     void RequestInterstitial()
@@ -89,7 +89,7 @@ public class AdManager : MonoBehaviour {
 	        // one show at once.
 	        if(tTime - this.mLastInterstitialTime >= 120){
 				this.mInterstitial.Show();
-	            this.mLastInterstitialTime = (int) tTime;
+	            this.mLastInterstitialTime = tTime;
 	        }
 
         }else

@@ -32,7 +32,7 @@ public class CarsConfigLoader {
 	
 	public string GetCarNameByKey(string carKey)
 	{
-		return (string)this.mData[carKey]["name"];
+		return this.mData[carKey]["name"];
 	}
 	
 	public int GetCarPriceByKey(string carKey)
@@ -42,7 +42,7 @@ public class CarsConfigLoader {
 	
 	public string GetCarDescriptionByKey(string carKey)
 	{
-		return (string)this.mData[carKey]["description"];
+		return this.mData[carKey]["description"];
 	}
 	
 	public List<string> GetUpgradeItems(string carKey)
@@ -96,9 +96,7 @@ public class CarsConfigLoader {
 
     public string GetThumbnailPath(string carKey)
     {
-        string path = (string)this.mData[carKey]["path"] + "thumbnail";
-
-        return path;
+        return (string)this.mData[carKey]["path"] + "thumbnail";
     }
 	
 	public GameObject LoadCar(string carKey)
@@ -143,11 +141,11 @@ public class CarsConfigLoader {
 			}else if(tItem == "suspension")
 			{
 				
-				float tcenterOfMassY = this.mData[carKey][tItem][tLevel-1]["centerOfMass"].AsFloat;
+				float tCenterOfMassY = this.mData[carKey][tItem][tLevel-1]["centerOfMass"].AsFloat;
 				float tDamper = this.mData[carKey][tItem][tLevel-1]["damper"].AsFloat;
 				float tSpring = this.mData[carKey][tItem][tLevel-1]["spring"].AsFloat;
 				
-				tVehicle.centerOfMass = new Vector2(0, tcenterOfMassY);
+				tVehicle.centerOfMass = new Vector2(0, tCenterOfMassY);
 				foreach (var tWheel in tVehicle.parts.wheels){
 					tWheel.suspension.Damper = tDamper;
 					tWheel.suspension.Spring = tSpring;

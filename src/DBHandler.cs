@@ -74,7 +74,7 @@ public class DBHandler {
 	public void SaveRecordForMap(string mapKey, string carKey, int distance) {
 		if (distance > GetBestForMap(mapKey)) {
 			PlayerPrefs.SetInt("best_" + mapKey, distance);
-			}
+		}
 	}
 
 	public bool iap {

@@ -33,7 +33,7 @@ public class GameSceneUIScript : MonoBehaviour {
 	private RawImage mScreenShotImage;
 	private Text mSummarizeText;
 	
-	private RectTransform mScreenShotContaner;
+	private RectTransform mScreenShotContainer;
 	private float mShowAirBonusTime;
 	private float mShowFlipBonusTime;
 	private float mShowTargetTipTime;
@@ -59,7 +59,7 @@ public class GameSceneUIScript : MonoBehaviour {
 		mTargetTipText = targetTipGameObject.GetComponent<Text>();
 		mTargetBonusTipText = targetBonusTipGameObject.GetComponent<Text>();
 		mScreenShotImage = screenShotGameObject.GetComponent<RawImage>();
-		mScreenShotContaner = screenShotContainerGameObject.GetComponent<RectTransform>();
+		mScreenShotContainer = screenShotContainerGameObject.GetComponent<RectTransform>();
 		mSummarizeText = summarizeGameObject.GetComponent<Text>();
 		
 		mIabScript = GetComponent<IabScript>();
@@ -132,8 +132,7 @@ public class GameSceneUIScript : MonoBehaviour {
 	}
 	
 	public void ShowDistance(int distance, int target, int bestDistance){
-		string distanceString = string.Format ("{0}m/{1}m(best:{2}m)", distance, target, bestDistance);
-		mDistanceText.text = distanceString;
+		mDistanceText.text = string.Format ("{0}m/{1}m(best:{2}m)", distance, target, bestDistance);
 	}
 	
 	public void ShowFuel(float current, float max){

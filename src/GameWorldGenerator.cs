@@ -18,7 +18,7 @@ public class GameWorldGenerator : MonoBehaviour {
 	private int terrainPoolCount = 8;
 	private int bridgePartPoolCount = 10;
 	private int coinPoolCount = 20;
-	private int oilPollCount = 5;
+	private int oilPoolCount = 5;
 	private float mBridgePartWidth;
 	public int mBridgeIndex = -2;
 	public int mCoinIndex = -1;
@@ -76,7 +76,7 @@ public class GameWorldGenerator : MonoBehaviour {
 		}
 
 		// oil
-		for ( int i = 0; i < oilPollCount; i++ ) {
+		for ( int i = 0; i < oilPoolCount; i++ ) {
 			GameObject obj = Instantiate(oilPrefab, Vector3.zero, Quaternion.identity) as GameObject;
 			obj.transform.parent = transform;
 			obj.SetActive(false);
@@ -249,8 +249,7 @@ public class GameWorldGenerator : MonoBehaviour {
 					obj.rigidbody.isKinematic = false;
 					
 					// 固定桥和桥之间的关节
-					HingeJoint hingeJoint = obj.GetComponent<HingeJoint>();
-					Destroy(hingeJoint);
+					Destroy(obj.GetComponent<HingeJoint>());
 					obj.SetActive(false);
 				}
 			}
@@ -282,7 +281,7 @@ public class GameWorldGenerator : MonoBehaviour {
 		List<GameObject> list = isCaveTop ? mCaveTopList : mTerrainList;
 		GameObject obj = null;
 		TerrainScript terrainScript = null;
-		int capicity = 0;
+		int verticesCount = 0;
 		for ( int i = 0; i < list.Count; i++ ) {
 			if( !list[i].activeInHierarchy ){
 				obj = list[i];
@@ -303,7 +302,7 @@ public class GameWorldGenerator : MonoBehaviour {
 		if( isCaveTop ){
 			for ( int j = 0; j < terrainScript.pathVertices.Length; j++ ){
 				if( (j + startIndex) < mParser.caveTopVertices.Count ){
-					capicity++;
+					verticesCount++;
 					terrainScript.pathVertices[j] = mParser.caveTopVertices[j + startIndex];
 					terrainScript.pathDistances[j] = mParser.caveTopVerticesDistances[j + startIndex];
 					terrainScript.pathAngles[j] = mParser.caveTopAngles[j + startIndex];
@@ -312,7 +311,7 @@ public class GameWorldGenerator : MonoBehaviour {
 		}else{
 			for ( int j = 0; j < terrainScript.pathVertices.Length; j++ ){
 				if( (j + startIndex) < mParser.pathVertices.Count ){
-					capicity++;
+					verticesCount++;
 					terrainScript.pathVertices[j] = mParser.pathVertices[j + startIndex];
 					terrainScript.pathDistances[j] = mParser.pathVerticesDistances[j + startIndex];
 					terrainScript.pathAngles[j] = mParser.pathAngles[j + startIndex];
@@ -320,7 +319,7 @@ public class GameWorldGenerator : MonoBehaviour {
 			}
 		}
 
-		terrainScript.verticesCount = capicity;
+		terrainScript.verticesCount = verticesCount;
 		terrainScript.ResetByPathVertices();
 		terrainScript.gameObject.SetActive(true);
 		return terrainScript;
@@ -331,9 +330,9 @@ public class GameWorldGenerator : MonoBehaviour {
 		float distance = Vector2.Distance( start, end);
 		int count = Mathf.CeilToInt(distance / mBridgePartWidth)+1;
 	
-		Rigidbody q = null;
+		Rigidbody lastPartBody = null;
 		for( int i = 0; i < count; i++ ){
-			GameObject obj = GetUnuseBridgePart();
+			GameObject obj = GetUnusedBridgePart();
 			obj.rigidbody.isKinematic = false;
 			obj.gameObject.collider.enabled = true;
 			obj.transform.position = new Vector3( start.x+(i+0.5f)*mBridgePartWidth, start.y, 0);
@@ -342,23 +341,23 @@ public class GameWorldGenerator : MonoBehaviour {
 			HingeJoint joint = obj.AddComponent<HingeJoint>(); 
 			joint.anchor = new Vector3(-0.5f, 0, 0);
 			joint.axis = new Vector3(0, 0, 1);
-			joint.connectedBody = q;
+			joint.connectedBody = lastPartBody;
 			joint.useSpring = true;
 			JointSpring spring = joint.spring;
 			spring.spring = 1;
 			joint.spring = spring;
 			
-			q = obj.rigidbody;
+			lastPartBody = obj.rigidbody;
 			obj.SetActive(true);
 		}
-		q.isKinematic = true;
-		q.gameObject.transform.position = new Vector3(end.x + 0.5f*mBridgePartWidth, end.y, 0);
-		q.gameObject.GetComponent<BridgePartScript>().Hide();
-		q.gameObject.collider.enabled = false;
+		lastPartBody.isKinematic = true;
+		lastPartBody.gameObject.transform.position = new Vector3(end.x + 0.5f*mBridgePartWidth, end.y, 0);
+		lastPartBody.gameObject.GetComponent<BridgePartScript>().Hide();
+		lastPartBody.gameObject.collider.enabled = false;
 	}
 	
 	// 获取可用棒节
-	private GameObject GetUnuseBridgePart(){
+	private GameObject GetUnusedBridgePart(){
 		GameObject obj = null;
 		for ( int i = 0; i < mBridgePartList.Count; i++ ) {
 			if( !mBridgePartList[i].activeInHierarchy ){

@@ -25,7 +25,7 @@ public class MapsConfigLoader {
 	}
 
 	public string GetMapNameByKey(string mapKey) {
-		return (string)this.mData[mapKey]["name"];
+		return this.mData[mapKey]["name"];
 	}
 
 	public int GetMapPriceByKey(string mapKey) {
@@ -33,7 +33,7 @@ public class MapsConfigLoader {
 	}
 
 	public string GetMapDescriptionByKey(string mapKey) {
-		return (string)this.mData[mapKey]["description"];
+		return this.mData[mapKey]["description"];
 	}
 
 	public string GetThumbnailPath(string mapKey) {
@@ -44,7 +44,7 @@ public class MapsConfigLoader {
 	/// The theme lives in the map's own folder; its background is path + "bg".
 	/// </summary>
 	public string GetThemePath(string mapKey) {
-		return (string)this.mData[mapKey]["path"];
+		return this.mData[mapKey]["path"];
 	}
 
 	/// <summary>

@@ -62,8 +62,7 @@ public class SnapshotScript : MonoBehaviour {
 		// Centers the target in the view 3 units in front of the camera before rendering.
 		Vector3 offset = mTarget.transform.position - camera.ViewportToWorldPoint(
 			new Vector3(0.5f, 0.5f, 3f));
-		Vector3 tarPos = transform.position + offset;
-        transform.position = tarPos;
+        transform.position += offset;
         OnSnapshotReady = cb;
 		camera.enabled = true;
 		mStop = false;
