@@ -113,7 +113,7 @@ public class WorldTests
 			Vector3[] c = t.GetComponent<MeshCollider>().sharedMesh.vertices, m = t.GetComponent<MeshFilter>().sharedMesh.vertices;
 			Mesh walls = t.GetComponentInChildren<TerrainBaseScript>().GetComponent<MeshFilter>().sharedMesh;
 			Assert.Equal(cave, walls == null);
-			for (int i = 0; i < 80; i++)
+			for (int i = 0; i < t.pathVertices.Length; i++)
 			{
 				Vector2 v = path[first + i];
 				Assert.Equal(v, (Vector2)c[i / 2 * 4 + i % 2 * 2]);
@@ -206,14 +206,14 @@ public class WorldTests
 			TerrainScript t = ((GameObject)Object.Instantiate(Example.BuildTerrainPrefab())).GetComponent<TerrainScript>();
 			t.isCaveTop = sign < 0;
 			t.Init();
-			for (int i = 0; i < 80; i++) t.pathVertices[i] = V((i + 1) / 2, (i + 1) / 2 % 3);
+			for (int i = 0; i < t.pathVertices.Length; i++) t.pathVertices[i] = V((i + 1) / 2, (i + 1) / 2 % 3);
 			t.ResetByPathVertices();
 			Vector3[] m = t.GetComponent<MeshFilter>().sharedMesh.vertices, c = t.GetComponent<MeshCollider>().sharedMesh.vertices;
 			for (int i = 0; i < m.Length; i++)
 			{
 				Vector2 on = t.pathVertices[i / 40 * 2 + i % 4 / 2];
 				Assert.Equal(on.x, m[i].x);
-				Assert.InRange((m[i].y - on.y) * sign, -200.001f, 0.001f);
+				Assert.InRange((m[i].y - on.y) * sign, -TerrainScript.HEIGHT - 0.001f, 0.001f);
 			}
 			for (int i = 0; i < c.Length; i++) Assert.Equal(t.pathVertices[i / 4 * 2 + i % 4 / 2], (Vector2)c[i]);
 			Assert.Contains(t.GetComponent<MeshCollider>(), Physics.OverlapSphere(t.pathVertices[43], 0.1f));
